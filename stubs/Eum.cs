@@ -52,11 +52,11 @@ namespace DHI.Generic.MikeZero
     /// </summary>
     public static bool eumConvertItemArrayF(int fromUnit, int toUnit, float[] values, int n, float delVal)
     {
-      if (BaseUnit(fromUnit) != BaseUnit(toUnit))
+      double factor;
+      if (!eumConvertUnit(fromUnit, 1, toUnit, out factor))
       {
         return false;
       }
-      double factor = ToBaseFactor(fromUnit) / ToBaseFactor(toUnit);
       for (int i = 0; i < n; i++)
       {
         if (values[i] != delVal)
