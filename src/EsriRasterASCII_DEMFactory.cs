@@ -24,7 +24,7 @@ namespace DHI.CBS.Utility
       CultureInfo currentCulture = CultureInfo.InvariantCulture;
 
       FileStream aFile = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-      StreamReader sReader = new StreamReader(aFile);
+      using StreamReader sReader = new StreamReader(aFile);
 
       //-----read Header
       int nx;
@@ -32,9 +32,12 @@ namespace DHI.CBS.Utility
       double cellsize;
       double xllcorner;
       double yllcorner;
-      // This status is overwritten at the end. A header failure gives nx=ny=0, so reading still
-      // proceeds.
+      // A header that can't be read gives no raster and status false.
       ReadHeader(sReader, out nx, out ny, out cellsize, out xllcorner, out yllcorner, out status);
+      if (!status)
+      {
+        return null;
+      }
 
       double rot = 0;
       int count = 6;
@@ -42,7 +45,7 @@ namespace DHI.CBS.Utility
       //----read elevations.
       s = sReader.ReadLine();
       int length = s.Length;
-      string[] words = s.Split(delimiterChars, length);
+      string[] words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
       float delVal = -9999;
       // If the line after the header does not have nx tokens, it is treated as the NODATA line.
       // Otherwise -9999 is the delete value and the line is the first data row.
@@ -119,11 +122,11 @@ namespace DHI.CBS.Utility
     public static void GetRasterInfo(string filePath, out int nx, out int ny, out double cellsize, out double xllcorner, out double yllcorner, out bool status)
     {
       // Reads only the header. If the file cannot be opened, it returns the defaults with status
-      // false. The reader is not disposed.
+      // false.
       try
       {
         FileStream aFile = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-        StreamReader sReader = new StreamReader(aFile);
+        using StreamReader sReader = new StreamReader(aFile);
         ReadHeader(sReader, out nx, out ny, out cellsize, out xllcorner, out yllcorner, out status);
         return;
       }
@@ -147,25 +150,25 @@ namespace DHI.CBS.Utility
 
         string s = sReader.ReadLine();
         int length = s.Length;
-        string[] words = s.Split(delimiterChars, length);
+        string[] words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
 
         //-----read Header
         nx = Convert.ToInt32(words[words.Length - 1]);
         s = sReader.ReadLine();
         length = s.Length;
-        words = s.Split(delimiterChars, length);
+        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
         ny = Convert.ToInt32(words[words.Length - 1]);
         s = sReader.ReadLine();
         length = s.Length;
-        words = s.Split(delimiterChars, length);
+        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
         xllcorner = Convert.ToDouble(words[words.Length - 1], currentCulture);
         s = sReader.ReadLine();
         length = s.Length;
-        words = s.Split(delimiterChars, length);
+        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
         yllcorner = Convert.ToDouble(words[words.Length - 1], currentCulture);
         s = sReader.ReadLine();
         length = s.Length;
-        words = s.Split(delimiterChars, length);
+        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
         cellsize = Convert.ToDouble(words[words.Length - 1], currentCulture); status = true;
         return;
       }

@@ -24,6 +24,14 @@ namespace DHI.CBS.Utility.Tests
       return raster;
     }
 
+    /// <summary>
+    /// A file left open by a reader can't be opened for writing with no sharing.
+    /// </summary>
+    private static void AssertClosed(string path)
+    {
+      new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+    }
+
     [Fact]
     public void ReadEsriRasterAsciifile_ReadsHeaderNodataAndRowsNorthToSouth()
     {
@@ -37,6 +45,7 @@ namespace DHI.CBS.Utility.Tests
       Assert.Equal(200, raster.LowerLeftCorner.Y);
       Assert.Equal(-1, raster.DelVal);
       Assert.Equal(new float[] { 4, -1, 6, 1, 2, 3 }, raster.fArrar);
+      AssertClosed(temp.File("grid.asc"));
     }
 
     [Fact]
@@ -44,6 +53,11 @@ namespace DHI.CBS.Utility.Tests
     {
       ElevationRaster raster = Read(Header + "1 2 3\n4 5 6\n");
 
+      Assert.Equal(-9999, raster.DelVal);
+      Assert.Equal(new float[] { 4, 5, 6, 1, 2, 3 }, raster.fArrar);
+
+      // Doubled, leading and trailing blanks in the first row don't make it a NODATA line.
+      raster = Read(Header + " 1  2 3 \n4 5 6\n");
       Assert.Equal(-9999, raster.DelVal);
       Assert.Equal(new float[] { 4, 5, 6, 1, 2, 3 }, raster.fArrar);
     }
@@ -57,13 +71,18 @@ namespace DHI.CBS.Utility.Tests
     }
 
     [Fact]
-    public void ReadEsriRasterAsciifile_TooFewValues_Throws()
+    public void ReadEsriRasterAsciifile_TooFewValuesThrows_BadHeaderGivesStatusFalse()
     {
       bool status;
       string path = temp.File("short.asc", Header + "NODATA_value -9999\n1 2 3\n4 5\n");
 
       Exception ex = Assert.Throws<Exception>(() => EsriRasterASCII_DEMFactory.ReadEsriRasterAsciifile(path, out status));
       Assert.Equal("Invalid number of pixels found.", ex.Message);
+      AssertClosed(path);
+
+      path = temp.File("bad.asc", Header.Replace("nrows 2", "nrows two") + "1 2 3\n4 5 6\n");
+      Assert.Null(EsriRasterASCII_DEMFactory.ReadEsriRasterAsciifile(path, out status));
+      Assert.False(status);
     }
 
     [Fact]
@@ -72,10 +91,13 @@ namespace DHI.CBS.Utility.Tests
       int nx, ny;
       double cellsize, xllcorner, yllcorner;
       bool status;
-      EsriRasterASCII_DEMFactory.GetRasterInfo(temp.File("header.asc", Header), out nx, out ny, out cellsize, out xllcorner, out yllcorner, out status);
+      // Blanks at the ends of the header lines are no values.
+      string path = temp.File("header.asc", Header.Replace("\n", " \n"));
+      EsriRasterASCII_DEMFactory.GetRasterInfo(path, out nx, out ny, out cellsize, out xllcorner, out yllcorner, out status);
 
       Assert.True(status);
       Assert.Equal((3, 2, 10.0, 100.5, 200.0), (nx, ny, cellsize, xllcorner, yllcorner));
+      AssertClosed(path);
     }
 
     [Fact]
