@@ -274,35 +274,35 @@ namespace DHI.CBS.Utility
           // value.
           switch (dir)
           {
-            case DirectionRaster.directionEnum.Above:
+            case DirectionRaster.directionEnum.Right:
               dirX[i + j * D.nx] = 1;
               dirY[i + j * D.nx] = 0;
               break;
-            case DirectionRaster.directionEnum.Right:
+            case DirectionRaster.directionEnum.Above_Right:
               dirX[i + j * D.nx] = 0.7f;
               dirY[i + j * D.nx] = 0.7f;
               break;
-            case DirectionRaster.directionEnum.Below:
+            case DirectionRaster.directionEnum.Above:
               dirX[i + j * D.nx] = 0;
               dirY[i + j * D.nx] = 1;
               break;
-            case DirectionRaster.directionEnum.Left:
+            case DirectionRaster.directionEnum.Above_Left:
               dirX[i + j * D.nx] = -0.7f;
               dirY[i + j * D.nx] = 0.7f;
               break;
-            case DirectionRaster.directionEnum.Above_Right:
+            case DirectionRaster.directionEnum.Left:
               dirX[i + j * D.nx] = -1;
               dirY[i + j * D.nx] = 0;
               break;
-            case DirectionRaster.directionEnum.Below_Right:
+            case DirectionRaster.directionEnum.Below_Left:
               dirX[i + j * D.nx] = -0.7f;
               dirY[i + j * D.nx] = -0.7f;
               break;
-            case DirectionRaster.directionEnum.Below_Left:
+            case DirectionRaster.directionEnum.Below:
               dirX[i + j * D.nx] = 0;
               dirY[i + j * D.nx] = -1;
               break;
-            case DirectionRaster.directionEnum.Above_Left:
+            case DirectionRaster.directionEnum.Below_Right:
               dirX[i + j * D.nx] = 0.7f;
               dirY[i + j * D.nx] = -0.7f;
               break;

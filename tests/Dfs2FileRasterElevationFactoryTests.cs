@@ -178,9 +178,10 @@ namespace DHI.CBS.Utility.Tests
       Assert.Equal(elevations, item(1));
       Assert.Equal(new float[] { 1, -1, -1, -1, 1, -1, -1, -1, -1, -1 }, item(2));
       Assert.Equal(new float[] { -1, -1, -1, -1, -1, -1, 1, -1, 1, -1 }, item(3));
-      // Notspecified, Above, Right, Below, Left, Above_Right, Below_Right, Below_Left, Above_Left, none.
-      Assert.Equal(new float[] { 0, 1, 0.7f, 0, -0.7f, -1, -0.7f, 0, 0.7f, -1 }, item(4));
-      Assert.Equal(new float[] { 0, 0, 0.7f, 1, 0.7f, 0, -0.7f, -1, -0.7f, -1 }, item(5));
+      // Notspecified, then clockwise from Above (north, +y) to Above_Left, then none: odd codes
+      // are orthogonal neighbours, even ones diagonal.
+      Assert.Equal(new float[] { 0, 0, 0.7f, 1, 0.7f, 0, -0.7f, -1, -0.7f, -1 }, item(4));
+      Assert.Equal(new float[] { 0, 1, 0.7f, 0, -0.7f, -1, -0.7f, 0, 0.7f, -1 }, item(5));
       Assert.Equal(new float[] { 1, 1, -1, 2, 2, 1, 1, -1, 2, 2 }, item(6));
       Assert.Throws<Exception>(() => item(7));
     }

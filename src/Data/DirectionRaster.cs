@@ -12,12 +12,12 @@ namespace DHI.CBS.Data
     {
       Notspecified = 0,
       Above = 1,
-      Right,
-      Below,
-      Left,
       Above_Right,
+      Right,
       Below_Right,
+      Below,
       Below_Left,
+      Left,
       Above_Left = 8
     }
 
