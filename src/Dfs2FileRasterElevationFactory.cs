@@ -106,48 +106,55 @@ namespace DHI.CBS.Utility
       Dfs2File theDfs2File = DfsFileFactory.Dfs2FileOpen(dfs2FilePath, Parameters);
       if (theDfs2File == null) { throw new Exception(string.Format("Could not open DEM file in dfs2 format:\n {0}", dfs2FilePath)); }
 
-      // ItemNumber is 1-based, so it must be in 1..ItemInfo.Count.
-      if ( ItemNumber <= 0 || ItemNumber > theDfs2File.ItemInfo.Count )
-        { throw new Exception("Invalid item number specified for DEM"); }
-
-      if ( theDfs2File.SpatialAxis.AxisType != SpaceAxisType.EqD2 )
-        { throw new Exception("Invalid axis type found in DEM file. Equidistant 2D axis is expected"); }
-
-      // Read Dfs2 data
-      IDfsAxisEqD2 Axis = (IDfsAxisEqD2)theDfs2File.SpatialAxis;
-      nx = Axis.XCount;
-      ny = Axis.YCount;
-      dx = Axis.Dx;
-      dy = Axis.Dy;
-
-      // Convert to right scale     
-      if (Projections.MapProjection.IsGeographical(theDfs2File.FileInfo.Projection.WKTString))
+      try
       {
-        // Geographic grids get their spacing in degrees and fail hard if the conversion fails.
-        // Projected grids get meters, and a failed conversion is ignored.
-        if (!EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dx, (int) eumUnit.eumUdegree, out dx)) { throw new Exception(); }
-        if (!EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dy, (int) eumUnit.eumUdegree, out dy)) { throw new Exception(); }
+        // ItemNumber is 1-based, so it must be in 1..ItemInfo.Count.
+        if ( ItemNumber <= 0 || ItemNumber > theDfs2File.ItemInfo.Count )
+          { throw new Exception("Invalid item number specified for DEM"); }
+
+        if ( theDfs2File.SpatialAxis.AxisType != SpaceAxisType.EqD2 )
+          { throw new Exception("Invalid axis type found in DEM file. Equidistant 2D axis is expected"); }
+
+        // Read Dfs2 data
+        IDfsAxisEqD2 Axis = (IDfsAxisEqD2)theDfs2File.SpatialAxis;
+        nx = Axis.XCount;
+        ny = Axis.YCount;
+        dx = Axis.Dx;
+        dy = Axis.Dy;
+
+        // Convert to right scale     
+        if (Projections.MapProjection.IsGeographical(theDfs2File.FileInfo.Projection.WKTString))
+        {
+          // Geographic grids get their spacing in degrees and fail hard if the conversion fails.
+          // Projected grids get meters, and a failed conversion is ignored.
+          if (!EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dx, (int) eumUnit.eumUdegree, out dx)) { throw new Exception(); }
+          if (!EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dy, (int) eumUnit.eumUdegree, out dy)) { throw new Exception(); }
+        }
+        else
+        {
+          EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dx, (int)eumUnit.eumUmeter, out dx);
+          EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dy, (int)eumUnit.eumUmeter, out dy);
+        }
+
+        sUTM = theDfs2File.FileInfo.Projection.WKTString;
+        long0 = theDfs2File.FileInfo.Projection.Longitude;
+        lat0 = theDfs2File.FileInfo.Projection.Latitude;
+        Rotation = theDfs2File.FileInfo.Projection.Orientation; 
+
+        fDelVal = theDfs2File.FileInfo.DeleteValueFloat;
+        // The item list is 0-based, but ItemNumber is 1-based.
+        sItemName = theDfs2File.ItemInfo[ItemNumber - 1].Name;
+
+        // TimeStepNr is 1-based, while ReadItemTimeStep takes a 0-based index.
+        Arr = (float[])theDfs2File.ReadItemTimeStep(ItemNumber, TimeStepNr-1).Data;
+
+        // Return status
+        return true;
       }
-      else
+      finally
       {
-        EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dx, (int)eumUnit.eumUmeter, out dx);
-        EUMWrapper.eumConvertUnit((int) Axis.AxisUnit, dy, (int)eumUnit.eumUmeter, out dy);
+        theDfs2File.Close();
       }
-
-      sUTM = theDfs2File.FileInfo.Projection.WKTString;
-      long0 = theDfs2File.FileInfo.Projection.Longitude;
-      lat0 = theDfs2File.FileInfo.Projection.Latitude;
-      Rotation = theDfs2File.FileInfo.Projection.Orientation; 
-
-      fDelVal = theDfs2File.FileInfo.DeleteValueFloat;
-      // The item list is 0-based, but ItemNumber is 1-based.
-      sItemName = theDfs2File.ItemInfo[ItemNumber - 1].Name;
-
-      // TimeStepNr is 1-based, while ReadItemTimeStep takes a 0-based index.
-      Arr = (float[])theDfs2File.ReadItemTimeStep(ItemNumber, TimeStepNr-1).Data;
-
-      // Return status
-      return true;
     }
 
     /// <summary>
@@ -394,6 +401,7 @@ namespace DHI.CBS.Utility
     {
       // Reads only header information, without element data. Any failure falls through to the
       // defaults below with status false.
+      Dfs2File theDfs2File = null;
       try
       {
         double long0, lat0;
@@ -402,7 +410,7 @@ namespace DHI.CBS.Utility
         
         Parameters.Converters.Add(new DfsConvertToBaseUnit()); 
 
-        Dfs2File theDfs2File = DfsFileFactory.Dfs2FileOpen(dfs2FilePath, Parameters);
+        theDfs2File = DfsFileFactory.Dfs2FileOpen(dfs2FilePath, Parameters);
 
         // An invalid item number or axis type throws, and the exception is caught below.
         if ( itemNo <= 0 || itemNo > theDfs2File.ItemInfo.Count )
@@ -431,6 +439,10 @@ namespace DHI.CBS.Utility
         return;
       }
       catch {}
+      finally
+      {
+        theDfs2File?.Close();
+      }
       //error
       nx = 0;
       ny = 0;
