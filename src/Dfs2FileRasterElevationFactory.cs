@@ -32,7 +32,6 @@ namespace DHI.CBS.Utility
       int nx, ny;
       float delVal;
       float[] elev;
-      Point llc;
       double deltax, deltay;
       string prjStr;
       string itemName;

@@ -21,8 +21,6 @@ namespace DHI.CBS.Utility
       string delimiters = " ,\t";
       char[] delimiterChars = delimiters.ToCharArray();
 
-      CultureInfo currentCulture = CultureInfo.InvariantCulture;
-
       FileStream aFile = new FileStream(filePath, FileMode.Open, FileAccess.Read);
       using StreamReader sReader = new StreamReader(aFile);
 
@@ -40,20 +38,17 @@ namespace DHI.CBS.Utility
       }
 
       double rot = 0;
-      int count = 6;
 
       //----read elevations.
       s = sReader.ReadLine();
-      int length = s.Length;
-      string[] words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
+      string[] words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
       float delVal = -9999;
       // If the line after the header does not have nx tokens, it is treated as the NODATA line.
       // Otherwise -9999 is the delete value and the line is the first data row.
       if (words.Length != nx)//should be a delVal But header didnt not contain nodataVAlue
       {
-        delVal = Convert.ToSingle(words[words.Length - 1], currentCulture);
+        delVal = Convert.ToSingle(words[words.Length - 1], CultureInfo.InvariantCulture);
         s = sReader.ReadLine();
-        count++;
       }
 
       float[] elevations = new float[nx * ny];
@@ -68,29 +63,20 @@ namespace DHI.CBS.Utility
         string[] words1 = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
         foreach (string word in words1)
         {
+          float f32 = float.Parse(word, NumberStyles.Float, CultureInfo.InvariantCulture);
+          int index = tempy * nx + tempx;
 
-          try
+          readCells++;
+          tempx++;
+          if (tempx == nx)
           {
-            float f32 = float.Parse(word, NumberStyles.Float, currentCulture);
-            int index = tempy * nx + tempx;
-
-            readCells++;
-            tempx++;
-            if (tempx == nx)
-            {
-              tempx = 0;
-              tempy--;
-            }
-            elevations[index] = f32;
+            tempx = 0;
+            tempy--;
           }
-          catch (Exception ex)
-          {
-            throw ex;
-          }
+          elevations[index] = f32;
         }
         
         s = sReader.ReadLine();///read next row
-        count++;
       }
 
       // A file that is too short fails here.
@@ -114,7 +100,7 @@ namespace DHI.CBS.Utility
       }
       float[] Delevation = dem.fArrar;
       int n = dem.nx * dem.ny;
-      float DelVal = (float)dem.DelVal;
+      float DelVal = dem.DelVal;
       EUMWrapper.eumConvertItemArrayF(fromUnitKey, toUnitKey, Delevation, n, DelVal);
     }
 
@@ -142,34 +128,26 @@ namespace DHI.CBS.Utility
     {
       try
       {
-        CultureInfo currentCulture = CultureInfo.InvariantCulture;
         string delimiters = " ,\t";
         char[] delimiterChars = delimiters.ToCharArray();
 
-        CultureInfo currentUICulture = CultureInfo.InvariantCulture;
-
         string s = sReader.ReadLine();
-        int length = s.Length;
-        string[] words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
+        string[] words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
 
         //-----read Header
         nx = Convert.ToInt32(words[words.Length - 1]);
         s = sReader.ReadLine();
-        length = s.Length;
-        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
+        words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
         ny = Convert.ToInt32(words[words.Length - 1]);
         s = sReader.ReadLine();
-        length = s.Length;
-        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
-        xllcorner = Convert.ToDouble(words[words.Length - 1], currentCulture);
+        words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+        xllcorner = Convert.ToDouble(words[words.Length - 1], CultureInfo.InvariantCulture);
         s = sReader.ReadLine();
-        length = s.Length;
-        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
-        yllcorner = Convert.ToDouble(words[words.Length - 1], currentCulture);
+        words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+        yllcorner = Convert.ToDouble(words[words.Length - 1], CultureInfo.InvariantCulture);
         s = sReader.ReadLine();
-        length = s.Length;
-        words = s.Split(delimiterChars, length, StringSplitOptions.RemoveEmptyEntries);
-        cellsize = Convert.ToDouble(words[words.Length - 1], currentCulture); status = true;
+        words = s.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+        cellsize = Convert.ToDouble(words[words.Length - 1], CultureInfo.InvariantCulture); status = true;
         return;
       }
       catch { }
