@@ -327,18 +327,18 @@ namespace DHI.CBS.Utility
       // Create catchment numbers
       CatchmentRaster C = cbsModel.CatchmentRaster;
       // Cells outside C.nx by C.ny stay at 0, not the delete value.
-      float[] OuR = new float[n];
+      float[] CatchmentNumbers = new float[n];
       for (int i = 0; i < C.nx; i++)
         for (int j = 0; j < C.ny; j++)
         {
           // Catchment number 0 means the cell is unassigned, so it is written as the delete value.
           if (C.GetCatchmentNumber(i, j) == 0)
           {
-            OuR[i + j * C.nx] = cbsModel.ElevationRaster.DelVal;
+            CatchmentNumbers[i + j * C.nx] = cbsModel.ElevationRaster.DelVal;
           }
           else
           {
-            OuR[i + j * C.nx] = C.GetCatchmentNumber(i, j);
+            CatchmentNumbers[i + j * C.nx] = C.GetCatchmentNumber(i, j);
           }
         }
 
@@ -350,7 +350,7 @@ namespace DHI.CBS.Utility
       dfsfile.WriteItemTimeStepNext(0, Outlet);
       dfsfile.WriteItemTimeStepNext(0, dirX);
       dfsfile.WriteItemTimeStepNext(0, dirY);
-      dfsfile.WriteItemTimeStepNext(0, OuR);
+      dfsfile.WriteItemTimeStepNext(0, CatchmentNumbers);
 
 
       // The file is not closed if an earlier step throws.
